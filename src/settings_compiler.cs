@@ -188,8 +188,8 @@ namespace ixdetro
             string command_token = tokenizer.next_token();
 
             // This message is kept as the error for every early return caused by running out of
-            // tokens in the prefix and postfix branches.
-            err_msg = "prefix command does not have enough tokens";
+            // tokens in the prefix, postfix and set branches.
+            err_msg = $"{command_token} command does not have enough tokens";
             // prefix family_type_name with XXXXX
             if ( command_token == prefix)
             {
