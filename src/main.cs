@@ -82,9 +82,8 @@ namespace ixdetro
 
                 
 
-                // A folder is reported as failed only when try_process_directory returns false,
-                // which happens only when "blocks" is missing or "rfas" cannot be emptied; errors
-                // on single drawings do not show up here.
+                // A folder is reported as failed when try_process_directory returns false, which
+                // happens when "blocks" is missing, "rfas" cannot be emptied or a drawing fails.
                 if( !ok)
                     error_msg += string.Format(
                     "\n\t{0}",
@@ -155,7 +154,7 @@ namespace ixdetro
                 att_to_creat.RemoveWhere(x => String.IsNullOrWhiteSpace(x));  // remove empty , white space values
             }
 
-            
+            bool all_drawings_ok = true;
             foreach (var dwg_path in dwgs)
             {
                 logger.log_msg(String.Format("process {0}",dwg_path));
@@ -273,11 +272,13 @@ namespace ixdetro
                             catch (Exception ex)
                             {
                                 string m = ex.Message;
-
+                                // A failed drawing is logged, rolled back and not saved.
+                                logger.log_msg(String.Format("failed {0} : {1}", dwg_path, m));
+                                t.RollBack();
+                                all_drawings_ok = false;
+                                continue;
                             }
-                            // Commit runs even after an exception, so steps that already succeeded
-                            // are kept; Revit errors raised at commit are handled by
-                            // WarningDiscard.
+                            // Revit errors raised at commit are handled by WarningDiscard.
                             t.Commit();
                         }
 
@@ -290,10 +291,11 @@ namespace ixdetro
                     }
                 }
 
+                document.Close(false);
             }
 
             
-            return true;
+            return all_drawings_ok;
         }
 
         

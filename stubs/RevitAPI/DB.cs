@@ -28,13 +28,16 @@ namespace Autodesk.Revit.ApplicationServices
 
     public class Application
     {
+        public DocumentSet Documents { get; } = new DocumentSet();
+
         /// <summary>
-        /// The template's non-empty lines name the views of the new family document; a missing
-        /// template throws.
+        /// The template's non-empty lines name the views of the new family document, which stays
+        /// open in Documents until it is closed; a missing template throws.
         /// </summary>
         public Document NewFamilyDocument(string template)
         {
-            Document document = new Document();
+            Document document = new Document { application = this };
+            Documents.documents.Add(document);
             foreach (string line in File.ReadAllLines(template))
             {
                 if (line.Trim() != "")
@@ -66,6 +69,13 @@ namespace Autodesk.Revit.DB
 
     public class ElementSet { }
 
+    public class DocumentSet
+    {
+        internal List<Document> documents = new List<Document>();
+
+        public int Size { get { return documents.Count; } }
+    }
+
     public class ElementId
     {
         internal int value;
@@ -84,6 +94,7 @@ namespace Autodesk.Revit.DB
     public class Document
     {
         private List<Element> elements = new List<Element>();
+        internal Autodesk.Revit.ApplicationServices.Application application;
 
         public FamilyManager FamilyManager { get; } = new FamilyManager();
         public Family OwnerFamily { get; } = new Family();
@@ -122,6 +133,11 @@ namespace Autodesk.Revit.DB
             lines.AddRange(OwnerFamily.parameters.Where(p => p.Value.value != null).Select(p => p.Key + ": " + p.Value.value));
             lines.AddRange(of_class(typeof(Element)).Select(e => "import: " + e.Name));
             File.WriteAllLines(path, lines);
+        }
+
+        public bool Close(bool saveModified)
+        {
+            return application.Documents.documents.Remove(this);
         }
     }
 
@@ -196,8 +212,11 @@ namespace Autodesk.Revit.DB
             types.Add(name);
         }
 
+        // As in Revit, a name with any of \ : { } [ ] | ; < > ? ` ~ throws.
         public FamilyParameter AddParameter(string name, BuiltInParameterGroup group, ParameterType type, bool isInstance)
         {
+            if (name.IndexOfAny("\\:{}[]|;<>?`~".ToCharArray()) >= 0)
+                throw new ArgumentException("invalid parameter name : " + name);
             FamilyParameter parameter = new FamilyParameter { name = name, group = group, type = type, is_instance = isInstance };
             parameters.Add(parameter);
             return parameter;
@@ -228,6 +247,8 @@ namespace Autodesk.Revit.DB
         public void Start() { }
 
         public void Commit() { }
+
+        public void RollBack() { }
 
         public FailureHandlingOptions GetFailureHandlingOptions() { return new FailureHandlingOptions(); }
 

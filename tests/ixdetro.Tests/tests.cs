@@ -42,8 +42,9 @@ namespace ixdetro.Tests
             File.WriteAllText(rules, "parameter_name,parameter_type,parameter_category\ncost,Type,Identity Data\n");
             Param_Rule_Result param_rules = new Param_Rule_Result();
             Assert.True(param_rules.try_parse_param_rules(rules));
+            Autodesk.Revit.ApplicationServices.Application app = new Autodesk.Revit.ApplicationServices.Application();
 
-            Assert.True(new main().try_process_directory(new Autodesk.Revit.ApplicationServices.Application(), template, dir, true, attributes, new settings_compilation_result(), param_rules, out _));
+            Assert.True(new main().try_process_directory(app, template, dir, true, attributes, new settings_compilation_result(), param_rules, out _));
 
             Assert.Equal(new[] { "chair.rfa", "desk.rfa" }, Directory.GetFiles(Path.Combine(dir, "rfas")).Select(Path.GetFileName).OrderBy(x => x));
             Assert.Equal(new[] {
@@ -55,6 +56,17 @@ namespace ixdetro.Tests
                 "FAMILY_WORK_PLANE_BASED: 0",
                 "import: " + Path.Combine(dir, "blocks", "chair.dwg") + " in View 1" },
                 File.ReadAllLines(Path.Combine(dir, "rfas", "chair.rfa")));
+            Assert.Equal(0, app.Documents.Size);
+        }
+
+        [Fact]
+        public void a_drawing_that_fails_is_not_saved_and_fails_its_folder()
+        {
+            string dir = make_project(out string template, out string attributes, "chair");
+            File.WriteAllText(attributes, "Name,Size [mm]\nx,1\n");
+
+            Assert.False(new main().try_process_directory(new Autodesk.Revit.ApplicationServices.Application(), template, dir, true, attributes, new settings_compilation_result(), new Param_Rule_Result(), out _));
+            Assert.Empty(Directory.GetFiles(Path.Combine(dir, "rfas")));
         }
 
         [Fact]
