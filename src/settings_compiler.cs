@@ -6,8 +6,6 @@ using System.Text.RegularExpressions;
 
 using Tokenizer;
 
-using System.Text.RegularExpressions;
-
 namespace ixdetro
 {
     /*
