@@ -382,7 +382,7 @@ namespace ixdetro
             return o;
         }
 
-        public string get_omin_class_code()
+        public string get_omni_class_code()
         {
             return omni_class_code;
         }
