@@ -159,7 +159,6 @@ namespace ixdetro
             {
                 logger.log_msg(String.Format("process {0}",dwg_path));
                 string dwg = System.IO.Path.GetFileNameWithoutExtension(dwg_path);
-                string dwg_ext_name = dwg;
                 string rfa_ext_name = dwg + ".rfa";
             
                 string save_rfa_path = Path.Combine(rfas_location, rfa_ext_name);
@@ -172,8 +171,6 @@ namespace ixdetro
                 ICollection<ElementId> fec_ids
                   = fec.OfClass(typeof(View))
                     .ToElementIds();
-
-                List<string> view_names = new List<string>();
 
                 foreach (ElementId id in fec_ids)
                 {
@@ -198,7 +195,7 @@ namespace ixdetro
                             try
                             {
 
-                                string f_type_name = dwg_ext_name;
+                                string f_type_name = dwg;
 
                                 if (settings.set_family_type_name)
                                 {
@@ -271,9 +268,8 @@ namespace ixdetro
                             }
                             catch (Exception ex)
                             {
-                                string m = ex.Message;
                                 // A failed drawing is logged, rolled back and not saved.
-                                logger.log_msg(String.Format("failed {0} : {1}", dwg_path, m));
+                                logger.log_msg(String.Format("failed {0} : {1}", dwg_path, ex.Message));
                                 t.RollBack();
                                 all_drawings_ok = false;
                                 continue;
