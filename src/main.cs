@@ -108,7 +108,7 @@ namespace ixdetro
 
             string path = "";
             // Whether the log was saved is not checked; the result dialog is shown either way.
-            bool ok2 = logger.save_log_to_desktop("debug_dwg_to_rfa.txt",out path);
+            logger.save_log_to_desktop("debug_dwg_to_rfa.txt",out path);
 
             TaskDialog.Show("Result", stat);
             // Succeeded is returned even when some folders failed; those folders are only listed
@@ -214,23 +214,23 @@ namespace ixdetro
                                 // set.
                                 document.FamilyManager.NewType(f_type_name);                                
 
-                                bool flag = document.Import(dwg_path, dwg_opt, v,out FamilySymbolId);
+                                document.Import(dwg_path, dwg_opt, v,out FamilySymbolId);
 
                                 Family family = document.OwnerFamily;
                                 Parameter p = family.get_Parameter(BuiltInParameter.OMNICLASS_CODE);
                                 if (settings.set_omni_class_code)
                                 {
-                                    bool b = p.Set( settings.omni_class_code );
+                                    p.Set( settings.omni_class_code );
                                 }
 
                                 // parameters to help matching for creating floorplan (if it is possible). 
                                 Parameter p2 = family.get_Parameter(BuiltInParameter.FAMILY_ROOM_CALCULATION_POINT);
                                 // Turns the room calculation point on and makes the family not
                                 // work-plane based.
-                                bool b2 = p2.Set(1);
+                                p2.Set(1);
 
                                 Parameter p3 = family.get_Parameter(BuiltInParameter.FAMILY_WORK_PLANE_BASED);
-                                bool b3 = p3.Set(0);
+                                p3.Set(0);
 
 
                                 // create Guid parameter -- always instance
