@@ -247,8 +247,8 @@ namespace ixdetro
                                         if (f == null)
                                         {
                                             string csv_name_cat = string.Empty;
-                                            BuiltInParameterGroup paramGroupTypeId = param_rules.get_param_category(att, out csv_name_cat);
-                                            logger.log_msg(String.Format("category : {0} : {1}", csv_name_cat, paramGroupTypeId));
+                                            BuiltInParameterGroup param_group = param_rules.get_param_category(att, out csv_name_cat);
+                                            logger.log_msg(String.Format("category : {0} : {1}", csv_name_cat, param_group));
 
                                             string csv_name_type = string.Empty;
                                             // A header with no rule, or any value other than
@@ -256,7 +256,7 @@ namespace ixdetro
                                             bool isInstance = !param_rules.is_type_parameter(att,out csv_name_type);
                                             logger.log_msg(String.Format("is_instance : {0} : {1}", csv_name_type, isInstance));
 
-                                            document.FamilyManager.AddParameter(  att, paramGroupTypeId,ParameterType.Text,  isInstance);
+                                            document.FamilyManager.AddParameter(  att, param_group,ParameterType.Text,  isInstance);
                                         }
                                         else
                                         {
