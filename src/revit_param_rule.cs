@@ -5,7 +5,6 @@ namespace ixdetro
     using System;
     using System.Collections.Generic;
     using Autodesk.Revit.DB;
-    using System.Linq;
     /*
      * take a building MEL.csv with header [attribute,datatype,category] and create a custom parameter rule set.
      * query a parameter for telvotro csv name parameter rule csv name is used.
@@ -101,10 +100,7 @@ namespace ixdetro
         {
             rules.Clear();
 
-            List<Param_Rule_Record> rs = new List<Param_Rule_Record>();
-            bool ret = Csv_Handler.try_get_object_list(path, out rs);
-
-            rules = rs.ToList();
+            bool ret = Csv_Handler.try_get_object_list(path, out rules);
 
             return ret;
         }
